@@ -81,6 +81,7 @@ namespace NewEra
         private bool IsKouteizuInstall()
         {
             var rs = Registry.LocalMachine.OpenSubKey(REGISTRY_PATH, false);
+            rs?.Close();
             return (rs == null) ? false : true;
         }
 
