@@ -66,23 +66,21 @@ namespace NewEra
 
         private bool IsAdministrator()
         {
-            var role = new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
-            return role;
+            return new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
         }
 
         private bool IsKouteizuRunning()
         {
             // Matches the process name without the ".exe" extension, case-insensitively; any
             // instance in the session counts.
-            var prs = Process.GetProcessesByName("KOUTEIZU");
-            return (prs.Length == 0) ? false : true;
+            return Process.GetProcessesByName("KOUTEIZU").Length != 0;
         }
 
         private bool IsKouteizuInstall()
         {
             var rs = Registry.LocalMachine.OpenSubKey(REGISTRY_PATH, false);
             rs?.Close();
-            return (rs == null) ? false : true;
+            return rs != null;
         }
 
         /// <summary>
