@@ -43,15 +43,15 @@ namespace NewEra
                 // Installation is checked only under HKLM, but a non-administrator writes under
                 // HKCU, so the value can land in a different hive from the key that proved the
                 // install.
-                RegistryKey rs = this.IsAdministrator() ?
+                RegistryKey key = this.IsAdministrator() ?
                     Registry.LocalMachine.CreateSubKey(REGISTRY_PATH) :
                     Registry.CurrentUser.CreateSubKey(REGISTRY_PATH);
 
                 // The value name and data are fixed strings that the application reads; changing
                 // either means it no longer recognizes the era. Rerunning overwrites the same
                 // value, so repeats are harmless.
-                rs.SetValue(REGISTRY_NAME, REGISTRY_DATA, RegistryValueKind.String);
-                rs.Close();
+                key.SetValue(REGISTRY_NAME, REGISTRY_DATA, RegistryValueKind.String);
+                key.Close();
                 this.ShowMessage(Resources.LANG_MSGTITLE_INFO, Resources.LANG_MSG_COMPLETE);
                 this.Close();
             }
@@ -78,9 +78,9 @@ namespace NewEra
 
         private bool IsKouteizuInstall()
         {
-            var rs = Registry.LocalMachine.OpenSubKey(REGISTRY_PATH, false);
-            rs?.Close();
-            return rs != null;
+            var key = Registry.LocalMachine.OpenSubKey(REGISTRY_PATH, false);
+            key?.Close();
+            return key != null;
         }
 
         /// <summary>
